@@ -45,11 +45,11 @@ namespace BepInEx.Logging
 {
     public class ManualLogSource
     {
-        public string SourceName { get; }
+        private readonly string _source;
 
         public ManualLogSource(string sourceName)
         {
-            SourceName = sourceName;
+            _source = sourceName;
         }
 
         public void LogError(object data) { Write("Error", data); }
@@ -58,7 +58,7 @@ namespace BepInEx.Logging
 
         private void Write(string level, object data)
         {
-            Console.WriteLine("[" + level + ":" + SourceName + "] " + data);
+            Console.WriteLine("[" + level + ":" + _source + "] " + data);
         }
     }
 }
@@ -69,11 +69,9 @@ namespace BepInEx.Configuration
     {
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
 
-        public string ConfigFilePath { get; }
-
+        // Values live in memory; nothing is written to the path.
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = configPath;
         }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)

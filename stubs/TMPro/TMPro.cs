@@ -9,7 +9,7 @@ namespace TMPro
 {
     public enum TextWrappingModes { NoWrap = 0, Normal = 1 }
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1 }
-    public enum TextAlignmentOptions { Left = 513, Center = 514, MidlineLeft = 4097 }
+    public enum TextAlignmentOptions { Left = 513, Center = 514 }
 
     public class TMP_FontAsset : Object
     {
@@ -107,7 +107,7 @@ namespace TMPro
         }
 
         public enum ContentType { Standard }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine }
 
         private string _text = "";
 

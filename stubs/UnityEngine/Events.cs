@@ -15,7 +15,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> _calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { _calls.Add(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke() { foreach (UnityAction call in _calls.ToArray()) call(); }
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> _calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { _calls.Add(call); }
-        public void RemoveAllListeners() { _calls.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in _calls.ToArray()) call(arg0); }
     }
 }
@@ -62,7 +60,6 @@ namespace UnityEngine.EventSystems
 
         public void OnPointerEnter(PointerEventData data) { Execute(EventTriggerType.PointerEnter, data); }
         public void OnPointerExit(PointerEventData data) { Execute(EventTriggerType.PointerExit, data); }
-        public void OnPointerDown(PointerEventData data) { Execute(EventTriggerType.PointerDown, data); }
 
         private void Execute(EventTriggerType id, BaseEventData data)
         {

@@ -47,11 +47,6 @@ namespace UnityEngine
             return base.GetHashCode();
         }
 
-        public static void Destroy(Object o)
-        {
-            DestroyImmediate(o);
-        }
-
         public static void DestroyImmediate(Object o)
         {
             if (!Alive(o)) return;

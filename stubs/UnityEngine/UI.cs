@@ -24,7 +24,7 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor;
+        public Color highlightedColor, pressedColor;
     }
 
     public class Selectable : MonoBehaviour

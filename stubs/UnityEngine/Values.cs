@@ -222,7 +222,6 @@ namespace UnityEngine
         }
 
         public void SetPixels(Color[] colours) { _pixels = (Color[])colours.Clone(); }
-        public Color GetPixel(int x, int y) { return _pixels[y * width + x]; }
         public void Apply() { }
     }
 
