@@ -166,9 +166,7 @@ namespace BepInEx.Configuration
 
         public string GetSerializedValue()
         {
-            object v = BoxedValue;
-            if (v is Color c) return ColorUtility.ToHtmlStringRGBA(c);
-            return Convert.ToString(v, CultureInfo.InvariantCulture);
+            return Convert.ToString(BoxedValue, CultureInfo.InvariantCulture);
         }
 
         // Text that can't be read as the setting's type leaves the value as it is.
@@ -176,13 +174,7 @@ namespace BepInEx.Configuration
         {
             try
             {
-                Color c;
-                if (SettingType == typeof(Color))
-                {
-                    if (ColorUtility.TryParseHtmlString("#" + value.Trim().TrimStart('#'), out c)) BoxedValue = c;
-                }
-                else if (SettingType.IsEnum) BoxedValue = Enum.Parse(SettingType, value.Trim(), true);
-                else BoxedValue = Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture);
+                BoxedValue = Convert.ChangeType(value, SettingType, CultureInfo.InvariantCulture);
             }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidCastException || e is OverflowException)
             {

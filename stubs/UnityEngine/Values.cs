@@ -211,13 +211,8 @@ namespace UnityEngine
     {
         private Color[] _pixels;
 
-        public int width { get; }
-        public int height { get; }
-
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.width = width;
-            this.height = height;
             _pixels = new Color[width * height];
         }
 
