@@ -199,10 +199,11 @@ namespace RensaNor
                 // keeps them from spreading over the 40x30 layout size.
                 if (rt.anchorMin != rt.anchorMax)
                 {
+                    Rect size = rt.rect;
                     rt.anchorMax = new Vector2(0.5f, 0.5f);
                     rt.anchorMin = rt.anchorMax;
                     rt.anchoredPosition = Vector2.zero;
-                    rt.sizeDelta = new Vector2(Mathf.Min(rt.rect.width, 24f), Mathf.Min(rt.rect.height, 24f));
+                    rt.sizeDelta = new Vector2(Mathf.Min(size.width, 24f), Mathf.Min(size.height, 24f));
                 }
             }
             // A fresh event drops the listeners copied with the game's toggle, so this one calls

@@ -50,6 +50,19 @@ namespace PritaDor.Tests
         }
 
         [Fact]
+        public void ToggleRecentresTheGamesStretchedPartsAtTheirSizeCappedAt24()
+        {
+            RectTransform game = HubWindow.NewRect(Make("Game").transform, "Toggle");
+            game.sizeDelta = new Vector2(40f, 20f);
+            RectTransform background = HubWindow.NewRect(game, "Background");
+            background.anchorMin = Vector2.zero;
+            background.anchorMax = Vector2.one;
+            HubWindow._toggleT = game.gameObject.AddComponent<Toggle>();
+            Rect r = ((RectTransform)HubKit.Toggle(Page(), true, on => { }).transform.GetChild(0)).rect;
+            Assert.Equal(new[] { 24f, 20f }, new[] { r.width, r.height });
+        }
+
+        [Fact]
         public void ChoicesLeaveOnlyTheChosenButtonDisabled()
         {
             int chosen = -1;
