@@ -265,7 +265,7 @@ namespace RensaNor
         // ---- drop-down
 
         internal static TMP_Dropdown Dropdown(Transform parent, List<string> options, int index,
-            Action<int> changed, float width = 260f)
+            Action<int> changed, float width = ControlWidth)
         {
             if (HubWindow._dropT == null)
             {
@@ -344,7 +344,7 @@ namespace RensaNor
         // ---- input boxes
 
         internal static TMP_InputField Input(Transform parent, string text, Action<string> changed,
-            Action<string> done = null, float width = 260f, string placeholder = "")
+            Action<string> done = null, float width = ControlWidth, string placeholder = "")
         {
             if (HubWindow._inputT == null) return null;
             TMP_InputField f = HubWindow.Copy(HubWindow._inputT, parent);
